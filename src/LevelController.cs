@@ -52,6 +52,8 @@ public class LevelController : MonoBehaviour {
 
 	public TerrainPrefabController TerrainPrefabController;
 
+	public AudioSource ThisLevelMusic;
+
 	private WheelHit h = new WheelHit();
 
 	private Queue<Vector3> lastGoodPositions = null;
@@ -185,6 +187,7 @@ public class LevelController : MonoBehaviour {
 		coinsOnLevel.Clear();
 
 		coinsAmountOnLevel = 0;
+		ThisLevelTrack.TargetTime = 0;
 
 		foreach(var v in tracksOnLevel)
 		{
@@ -207,6 +210,7 @@ public class LevelController : MonoBehaviour {
 
 		coinsOnLevel.Clear();
 		coinsAmountOnLevel = 0;
+		ThisLevelTrack.TargetTime = 0;
 
 		TrackBuildR track = null;
 
@@ -388,8 +392,8 @@ public class LevelController : MonoBehaviour {
 			current += step;
 		}
 
-		// TargetTime accumulates and is never reset here, so restarts and later levels add to the
-		// previous total; for example 0.075 × 800 length adds 60.
+		// TargetTime is reset with the coin count when a level is built or restarted, so it sums
+		// the shares of this level's tracks; for example 0.075 × 800 length adds 60.
 		ThisLevelTrack.TargetTime += Mathf.FloorToInt(ThisLevelTrack.TargetTimeStepPerLength * track.track.trackLength );
 	}
 
@@ -518,7 +522,7 @@ public class LevelController : MonoBehaviour {
 
 	void OnMusicUpdate(IMessage rMessage)
 	{
-
+		ThisLevelMusic.mute = !(bool)rMessage.Data;
 	}
 
 	#endregion

@@ -1,0 +1,4 @@
+public interface IItemPickable
+{
+    void OnPick();
+}

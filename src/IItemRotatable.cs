@@ -1,0 +1,4 @@
+public interface IItemRotatable
+{
+    void RotateBy(float angle);
+}
