@@ -12,6 +12,8 @@ namespace UnityEngine
         public string name;
         internal bool destroyed;
 
+        static GameObject Owner(Object o) => o as GameObject ?? ((Component)o).gameObject;
+
         static bool Dead(Object o) => o is null || (o is Component c ? c.gameObject.destroyed : o.destroyed);
 
         // As in Unity, a destroyed object compares equal to null.
@@ -23,7 +25,7 @@ namespace UnityEngine
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
             var copy = Clone(original);
-            var transform = (copy as GameObject ?? ((Component)copy).gameObject).transform;
+            var transform = Owner(copy).transform;
             transform.position = position;
             transform.rotation = rotation;
             return copy;
@@ -33,7 +35,7 @@ namespace UnityEngine
         // its components points at the copy's.
         static Object Clone(Object original)
         {
-            var source = original as GameObject ?? ((Component)original).gameObject;
+            var source = Owner(original);
             var copy = (GameObject)source.MemberwiseClone();
             copy.components = source.components.Select(c => (Component)c.MemberwiseClone()).ToList();
             foreach (var component in copy.components)
@@ -57,9 +59,8 @@ namespace UnityEngine
         public static void Destroy(Object o)
         {
             if (o is null) return;
-            var gameObject = o as GameObject ?? ((Component)o).gameObject;
-            gameObject.destroyed = true;
-            GameObject.scene.Remove(gameObject);
+            Owner(o).destroyed = true;
+            GameObject.scene.Remove(Owner(o));
         }
     }
 
