@@ -133,6 +133,7 @@ public class LevelController : MonoBehaviour {
 	void UnloadTrack(bool isRestart)
 	{
 		isStartedTrack = false;
+		lastGoodPositions.Clear();
 
 		ThisLevelPlayerCar.playerCar.gameObject.SetActive(false);
 		ThisLevelPlayerCar.playerCarCamera.enabled = false;
@@ -194,6 +195,7 @@ public class LevelController : MonoBehaviour {
 			ProcessTrackWithCoins (v);
 		}
 
+		prevourTime = Time.fixedTime;
 		isStartedTrack = true;
 	}
 
@@ -288,6 +290,7 @@ public class LevelController : MonoBehaviour {
 
 		ThisLevelPlayerCar.playerCarCamera.enabled = true;
 
+		prevourTime = Time.fixedTime;
 		isStartedTrack = true;
 	}
 
@@ -484,13 +487,26 @@ public class LevelController : MonoBehaviour {
 
 		Debug.Log(stablePos);
 
-		// Direction is taken from the template track, not from the instantiated tracks in
-		// tracksOnLevel.
-		float goodtime = ThisLevelTrack.LevelTrack.track.GetNearestPoint(stablePos);
+		// Direction is taken from the instantiated track in tracksOnLevel nearest to that position.
+		TrackBuildR goodtrack = ThisLevelTrack.LevelTrack;
+		float dist = float.MaxValue;
+
+		foreach(var v in tracksOnLevel)
+		{
+			float d = Vector3.Distance(v.transform.position + v.track.GetTrackPosition(v.track.GetNearestPoint(stablePos)), stablePos);
+
+			if(d < dist)
+			{
+				goodtrack = v;
+				dist = d;
+			}
+		}
+
+		float goodtime = goodtrack.track.GetNearestPoint(stablePos);
 
 		Debug.Log(goodtime);
 
-		SetPlayerCarStartPosition(stablePos + Vector3.up, ThisLevelTrack.LevelTrack.track.GetTrackDirection(goodtime)) ;
+		SetPlayerCarStartPosition(stablePos + Vector3.up, goodtrack.track.GetTrackDirection(goodtime)) ;
 	}
 
 	void OnLevelStart(IMessage rMessage)

@@ -130,7 +130,7 @@ public class PlayerController : MonoBehaviour {
 		CalculateStars(targetTime);
 
         // Level numbers are 1-based; completing level N stores results at N-1 and unlocks N by
-        // setting its entry to 0.
+        // setting its entry to 0 when it is still locked and in the lists.
         if(level > LEVELAMOUNT)
         {
 			levelPoints.Add(currentPoints);
@@ -143,10 +143,12 @@ public class PlayerController : MonoBehaviour {
             levelTimeSec[level-1] = currentTimeInSeconds;
             levelStars[level-1] = currentStars;
 
-			// For level equal to LEVELAMOUNT this index is one past the initial 100 entries.
-			levelPoints[level] = 0;
-			levelTimeSec[level] = 0;
-			levelStars[level] = 0;
+			if(level < levelStars.Count && levelStars[level] == -1)
+			{
+				levelPoints[level] = 0;
+				levelTimeSec[level] = 0;
+				levelStars[level] = 0;
+			}
         }
 
         SaveValues();

@@ -36,7 +36,7 @@ public class GameTests
     [Fact]
     public void ClockReportsTheRunningTotalEverySecond()
     {
-        Assert.Equal(new[] { "OnLevelTimeUpdateUI 1", "OnLevelTimeUpdateUI 2" }, Lines(Play("start 1", "wait 3"), "OnLevelTimeUpdateUI"));
+        Assert.Equal(new[] { "OnLevelTimeUpdateUI 1", "OnLevelTimeUpdateUI 2", "OnLevelTimeUpdateUI 1" }, Lines(Play("start 1", "wait 3", "restart", "wait 1.5"), "OnLevelTimeUpdateUI"));
     }
 
     [Fact]
@@ -58,7 +58,9 @@ public class GameTests
     [Fact]
     public void TouchingTheTerrainPutsTheCarBackOnTheRoad()
     {
-        Assert.StartsWith("car (0.0, 0.5, 30.0) ", Play("start 1", "drive 0 0 30", "drive 20 0 30").Last());
+        var output = Play("start 1", "drive 0 0 30", "drive 20 0 30");
+        Assert.StartsWith("car (0.0, 0.5, 30.0) ", output.Last());
+        Assert.Contains("0.15", output);
     }
 
     [Fact]
@@ -67,6 +69,15 @@ public class GameTests
         var output = Play(Level1.Append("stars").ToArray());
         Assert.Equal(new[] { "OnLevelCompleteUI 90 3 3" }, Lines(output, "OnLevelCompleteUI"));
         Assert.Equal("OnProfileLoaded 3 0" + Locked, Lines(output, "OnProfileLoaded").Last());
+
+        // Replaying level 1 keeps level 2's stars, and the last level, with none after it to unlock, is saved.
+        var level2 = Coins.Select(c => c.Replace(" 0 0 ", " 40 0 ")).Concat(Coins).Prepend("start 2").Append("menu");
+        Assert.Equal("OnProfileLoaded 3 3 0" + Locked[3..], Lines(Play(level2.Concat(Level1).Append("stars").ToArray()), "OnProfileLoaded").Last());
+        var levels = Path.Combine(AppContext.BaseDirectory, "Resources", "Levels");
+        File.Copy(Path.Combine(levels, "level1.txt"), Path.Combine(levels, "level100.txt"), true);
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        Assert.Single(Lines(PlayIn(folder, Coins.Prepend("start 100").ToArray()), "OnLevelCompleteUI 90 "));
+        Assert.EndsWith(" -1 3", Lines(PlayIn(folder), "OnProfileLoaded")[0]);
     }
 
     [Fact]
@@ -115,7 +126,7 @@ public class GameTests
     {
         // Level 1's target is 15 seconds; the tries end 8, 7, 15, 16, 31 and 32 seconds over it.
         var commands = new List<string> { "start 1", "menu", "start 1" };
-        foreach (var wait in new[] { "19.5", "18", "26", "27", "42.5", "43.5" })
+        foreach (var wait in new[] { "19.5", "19", "27", "28", "43.5", "44.5" })
         {
             commands.AddRange(Coins.Prepend("wait " + wait).Append("restart"));
         }
