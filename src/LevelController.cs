@@ -54,7 +54,7 @@ public class LevelController : MonoBehaviour {
 
 	public AudioSource ThisLevelMusic;
 
-	private WheelHit h = new WheelHit();
+	private WheelHit wheelHit = new WheelHit();
 
 	private Queue<Vector3> lastGoodPositions = null;
 
@@ -153,9 +153,9 @@ public class LevelController : MonoBehaviour {
 		// full unload removes tracks and returns the camera to its menu pose.
 		if(!isRestart)
 		{
-			var x = GameObject.FindGameObjectsWithTag("Track");
+			var trackObjects = GameObject.FindGameObjectsWithTag("Track");
 
-			foreach(GameObject go in x)
+			foreach(GameObject go in trackObjects)
 			{
 				GameObject.Destroy(go);
 			}
@@ -220,13 +220,13 @@ public class LevelController : MonoBehaviour {
 		{
 			if(v.levelNumber == lvl)
 			{
-				foreach(var xx in v.LevelTrack)
+				foreach(var layout in v.LevelTrack)
 				{
 					// Each stored layout gets its own instance of the template track; the template
 					// itself is not modified here.
 					track = Instantiate(ThisLevelTrack.LevelTrack);
 
-					track.FromXML(string.Empty,xx.text);
+					track.FromXML(string.Empty,layout.text);
 
 					// Roof, walls and boundary heights are zeroed so the car can leave the road
 					// and trigger terrain recovery.
@@ -417,7 +417,7 @@ public class LevelController : MonoBehaviour {
 	{
 		// A position is recorded only when all four wheels touch ground; the queue holds at most
 		// 21 entries and the oldest is dropped first.
-		if(ThisLevelPlayerCar.playerCar.FrontLeftWheelCollider.GetGroundHit(out h) && ThisLevelPlayerCar.playerCar.FrontRightWheelCollider.GetGroundHit(out h) && ThisLevelPlayerCar.playerCar.RearLeftWheelCollider.GetGroundHit(out h) && ThisLevelPlayerCar.playerCar.RearRightWheelCollider.GetGroundHit(out h))
+		if(ThisLevelPlayerCar.playerCar.FrontLeftWheelCollider.GetGroundHit(out wheelHit) && ThisLevelPlayerCar.playerCar.FrontRightWheelCollider.GetGroundHit(out wheelHit) && ThisLevelPlayerCar.playerCar.RearLeftWheelCollider.GetGroundHit(out wheelHit) && ThisLevelPlayerCar.playerCar.RearRightWheelCollider.GetGroundHit(out wheelHit))
 		{
 			if(lastGoodPositions.Count > 20)
 			{
