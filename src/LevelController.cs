@@ -82,7 +82,7 @@ public class LevelController : MonoBehaviour {
 	{
 		isStartedTrack = false;
 
-		lastGoodPositions = new Queue<Vector3>() as Queue<Vector3>;
+		lastGoodPositions = new Queue<Vector3>();
 
 		ourTime = prevourTime = 0.0f;
 
@@ -266,13 +266,11 @@ public class LevelController : MonoBehaviour {
 	{
 		ThisLevelTrack.LevelTrack.Clear();
 
-		string xmlInput = string.Empty;
-
 		string levelstring = "level"+levelnumber.ToString();
 
 		TextAsset fileInfo = (TextAsset)Resources.Load("Levels/"+levelstring.Replace(".txt",string.Empty), typeof(TextAsset));
 
-		xmlInput = fileInfo.text;
+		string xmlInput = fileInfo.text;
 
 		if(xmlInput != string.Empty)
 		{
@@ -303,7 +301,8 @@ public class LevelController : MonoBehaviour {
 	{
 		worldPosTrack = track.transform.position;
 
-		float current = 0.25f;
+		// With a step of 0.075 coins are tried at 0.2, 0.275 ... 0.8, giving 9 positions.
+		float current = 0.2f;
 		float step = ThisLevelTrack.trackCoinStep;
 		Vector3 worldPos = Vector3.zero;
 
@@ -311,10 +310,6 @@ public class LevelController : MonoBehaviour {
 		// Seeding from the frame count makes the skip pattern differ between loads but repeat
 		// within one frame.
 		Random.seed = Time.frameCount;
-
-		// Overrides the 0.25 initial value; with a step of 0.075 coins are tried at 0.2, 0.275 ...
-		// 0.8, giving 9 positions.
-		current = 0.2f;
 
 		while(current <= 0.8f)
 		{

@@ -153,9 +153,7 @@ public class PlayerController : MonoBehaviour {
 
         SaveValues();
 
-		int [] temp = new int[3]{currentPoints , currentTimeInSeconds, currentStars};
-
-		MessageDispatcher.SendMessage(this,"OnLevelCompleteUI", temp, Time.deltaTime);
+		MessageDispatcher.SendMessage(this,"OnLevelCompleteUI", new int[3]{currentPoints , currentTimeInSeconds, currentStars}, Time.deltaTime);
     }
 
 	void ClearScore()
